@@ -1,0 +1,30 @@
+using System.Windows.Forms;
+
+
+namespace WelroRa.URIResource {
+    public interface IUriResource {
+        /// <summary>
+        /// Location and Path both carry the Chinese comment for "path", but they have different
+        /// types.
+        /// </summary>
+        string Location { get; set; } // 路径
+        string HttpMethod { get; set; } // HTTP协议方法
+        string AuthenticationString { get; set; } // 认证字串
+        UriResourcePath Path { get; set; } // 路径
+        UriResourceNameValueCollection Form { get; set; } // 表单
+        UriResourceNameValueCollection Query { get; set; } // 查询
+        UriResourceFile RequestFile { get; set; } // 请求文件
+        string ContentType { get; set; } // “Body”类型
+        string Content { get; set; } // “Body”内容
+        UriResourceFile ResponseFile { get; set; } // 响应文件
+
+        /// <summary>
+        /// These four calls have no parameters, so a request's details go in the properties above
+        /// first.
+        /// </summary>
+        void Get(); // Get()方法
+        void Post(); // Post()方法
+        void Put(); // Put()方法
+        void Delete(); // Delete()方法
+    }
+}
