@@ -27,6 +27,12 @@ namespace _netApplet_Runtime_Library
         UriResourceNameValueCollection formData;
         System.ComponentModel.BackgroundWorker backgroundWorker1;
 
+        /// <summary>
+        /// IExtsEvent 的事件: 开始下载与下载结束
+        /// </summary>
+        public event ExtsEventHandler OnDownloadStart;
+        public event ExtsEventHandler OnDownloadEnd;
+
         public IEExtension()
         {
             returnValue = string.Empty;
@@ -35,6 +41,7 @@ namespace _netApplet_Runtime_Library
             
             this.backgroundWorker1 = new BackgroundWorker();
             this.backgroundWorker1.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
+            this.backgroundWorker1.RunWorkerCompleted += (sender, e) => { if (OnDownloadEnd != null) OnDownloadEnd(); };
             
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
             
@@ -71,7 +78,7 @@ namespace _netApplet_Runtime_Library
                 System.IO.Directory.CreateDirectory(site_root);
             }
 
-            hostUrl += "&root=" + site_root;
+            hostUrl += (hostUrl.IndexOf('?') < 0 ? "?" : "&") + "root=" + site_root;
 
 			#endregion
 
@@ -81,7 +88,7 @@ namespace _netApplet_Runtime_Library
             try
             {
 
-                IUriResource uri = new URI(hostUrl);
+                IUriResource uri = URI.Instance(hostUrl);
                 uri.Form = formData;
 
                 if (verb.Equals("Get", StringComparison.OrdinalIgnoreCase)) uri.Get();
@@ -94,7 +101,7 @@ namespace _netApplet_Runtime_Library
             }
             catch (Exception E)
             {
-                returnValue = string.Format ("-ERR {0}" , URI.DetailMessage(E));
+                returnValue = string.Format ("-ERR {0}" , URIException.DetailMessage(E));
             } 
         }
 
@@ -144,6 +151,7 @@ namespace _netApplet_Runtime_Library
         public void InvokeHttpVerb(string verb)
         {
             returnValue=string.Empty;
+            if (OnDownloadStart != null) OnDownloadStart();
             this.backgroundWorker1.RunWorkerAsync(verb);
         }
 

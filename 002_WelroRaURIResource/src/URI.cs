@@ -650,6 +650,7 @@ namespace WelroRa.URIResource {
                         webClientFile.SetFieldValue("_syvivia_File", this.RequestFile.FileName, "application/octect-stream", this.RequestFile.FileContent);
 
                         byte[] wcfcontent = webClientFile.MergeContent();
+                        webClient.Headers[HttpRequestHeader.ContentType] = webClientFile.ContentType;
                         response = webClient.UploadData(vstr_apppathstring, this.httpMethod.ToUpper(), wcfcontent);
                     }
 

@@ -1,0 +1,1 @@
+namespace DemoApplet { public class syviviaAppletGlobal : WelroRa.URIResource.syviviaAppletGlobal { } }
