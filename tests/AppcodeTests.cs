@@ -48,9 +48,11 @@ namespace Tests
         public void UDReachesPlainTypeThroughTicket()
         {
             JsonData seen = null;
-            UD.Instance("{\"name\":\"li\"}").E(ud => { throw new Exception(ud.Content); })
-                .P("Account/Load", "Tests", "Tests.Res").S(ud => seen = ud.Document);
+            byte[] bytes = null;
+            UD.Instance("{\"name\":\"li\"}").Setbytes(new byte[] { 4, 2 }).E(ud => { throw new Exception(ud.Content); })
+                .P("Account/Load", "Tests", "Tests.Res").S(ud => { seen = ud.Document; bytes = ud.Bytes; });
             Assert.Equal("{\"name\":\"li\",\"seen\":1}", seen.ToJson());
+            Assert.Equal(new byte[] { 4, 2 }, bytes);
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace Tests.Res
         {
             JsonData doc = RequestDocument;
             doc["seen"] = 1;
+            File("copy.bin", RequestFile.FileContent);
             Msg(doc);
         }
 
