@@ -44,7 +44,8 @@ namespace WelroRa.URIResource
             IUriResource res = IoC.BuildUp(t) as IUriResource;
             res.Form.Add("_syvivia_document", this.requestDocument.ToJson());
             res.Post();
-            if (res.Content.StartsWith("-ERR")) throw new Exception(res.Content.Substring(4).Trim());
+            BPReturnValue reply = BPReturnValue.Parse(res.Content);
+            if (!reply.Success) throw new Exception(reply.Error);
         }
     }
 }
