@@ -82,6 +82,10 @@ namespace Tests
             URI missing = URI.Instance("batch/Tests/Res/Nope");
             missing.Post();
             Assert.StartsWith("-ERR Tests.Res.Nope Not Found", missing.Content);
+
+            URI refused = URI.Instance("batch/Tests/Res/Account");
+            refused.Post();
+            Assert.Equal("-ERR Tests.Res.Account 's method Post() is not implemented.", refused.Content);
         }
     }
 }
