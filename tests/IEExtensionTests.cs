@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using _netApplet_Runtime_Library;
 using Microsoft.Win32;
-using WelroRa.URIResource;
 using Xunit;
 
 namespace Tests
@@ -26,22 +25,14 @@ namespace Tests
         [Fact]
         public void IEExtensionCallsAppletResource()
         {
-            URISecurity security = new URISecurity();
-            security.DefaultAssembly = "Tests";
-            security.DefaultNameSpace = "Tests.Res";
-            IoC.Register<URISecurity>(security);
-            try
+            new TicketSecurity { DefaultAssembly = "Tests", DefaultNameSpace = "Tests.Res" }.During(() =>
             {
                 bool started;
                 Assert.Equal("+OK a=1 x=1", Invoke("~/applet/localhost/Echo?x=1", "a=1&b=2", "Post", out started));
                 Assert.True(started);
                 Assert.Equal("+OK a=2 x=", Invoke("~/applet/localhost/Echo", "a=2", "Post", out started));
                 Assert.StartsWith("-ERR 资源路径格式错误 !", Invoke("/other/Echo", "a=1", "Post", out started));
-            }
-            finally
-            {
-                IoC.Register<URISecurity>(new URISecurity());
-            }
+            });
         }
 
         [Fact]
