@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using _netApplet_Runtime_Library;
 using Microsoft.Win32;
@@ -8,17 +10,15 @@ namespace Tests
 {
     public class IEExtensionTests
     {
-        static string Invoke(string url, string form, string verb, out bool started)
+        static string Invoke(IEExtension extension, string url, string form, string verb)
         {
-            IEExtension extension = new IEExtension();
             ManualResetEvent done = new ManualResetEvent(false);
-            bool startRaised = false;
-            extension.OnDownloadStart += () => startRaised = true;
-            extension.OnDownloadEnd += () => done.Set();
+            ExtsEventHandler end = () => done.Set();
+            extension.OnDownloadEnd += end;
             extension.SetData(url, form);
             extension.InvokeHttpVerb(verb);
             Assert.True(done.WaitOne(10000));
-            started = startRaised;
+            extension.OnDownloadEnd -= end;
             return extension.ReturnValue;
         }
 
@@ -27,11 +27,20 @@ namespace Tests
         {
             new TicketSecurity { DefaultAssembly = "Tests", DefaultNameSpace = "Tests.Res" }.During(() =>
             {
-                bool started;
-                Assert.Equal("+OK a=1 x=1", Invoke("~/applet/localhost/Echo?x=1", "a=1&b=2", "Post", out started));
+                IEExtension extension = new IEExtension();
+                bool started = false;
+                extension.OnDownloadStart += () => started = true;
+                Assert.Equal("+OK a=1 x=1", Invoke(extension, "~/applet/localhost/Echo?x=1", "a=1&b=2", "Post"));
                 Assert.True(started);
-                Assert.Equal("+OK a=2 x=", Invoke("~/applet/localhost/Echo", "a=2", "Post", out started));
-                Assert.StartsWith("-ERR 资源路径格式错误 !", Invoke("/other/Echo", "a=1", "Post", out started));
+                Assert.Equal("+OK a=2 x=", Invoke(extension, "~/applet/localhost/Echo", "a=2", "Post"));
+                Assert.StartsWith("-ERR 资源路径格式错误 !", Invoke(extension, "/other/Echo", "a=1", "Post"));
+
+                // 站点根目录建不成 (同名文件占着): 错误回到 ReturnValue
+                string root = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).TrimEnd('\\') + "\\lanlaTo";
+                if (Directory.Exists(root)) Directory.Delete(root);
+                File.WriteAllText(root, string.Empty);
+                try { Assert.StartsWith("-ERR ", Invoke(extension, "~/applet/localhost/Echo", "a=1", "Post")); }
+                finally { File.Delete(root); }
             });
         }
 
@@ -48,8 +57,9 @@ namespace Tests
                 Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\lanlaTo Runtime Library", extension.RuntimelibraryRoot);
             int supported, enabled;
             ((IObjectSafety)extension).GetInterfacceSafyOptions(0, out supported, out enabled);
-            Assert.Equal(1, supported);
-            Assert.Equal(2, enabled);
+            Assert.Equal(0, supported);
+            Assert.Equal(0, enabled);
+            Assert.Throws<COMException>(() => ((IObjectSafety)extension).SetInterfaceSafetyOptions(0, 1, 1));
         }
     }
 }

@@ -25,7 +25,9 @@ namespace _netApplet_Runtime_Library
         string returnValue;
         string hostUrl;
         UriResourceNameValueCollection formData;
+        bool formDataSent;
         System.ComponentModel.BackgroundWorker backgroundWorker1;
+        static bool assemblyResolveAdded = false;
 
         /// <summary>
         /// IExtsEvent 的事件: 开始下载与下载结束
@@ -41,9 +43,17 @@ namespace _netApplet_Runtime_Library
             
             this.backgroundWorker1 = new BackgroundWorker();
             this.backgroundWorker1.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
-            this.backgroundWorker1.RunWorkerCompleted += (sender, e) => { if (OnDownloadEnd != null) OnDownloadEnd(); };
+            this.backgroundWorker1.RunWorkerCompleted += (sender, e) => {
+                if (e.Error != null) returnValue = string.Format("-ERR {0}", URIException.DetailMessage(e.Error));
+                if (OnDownloadEnd != null) OnDownloadEnd();
+            };
             
-            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+            // 每个进程只注册一次, 以免每个实例都留下一个处理程序
+            if (!assemblyResolveAdded)
+            {
+                AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+                assemblyResolveAdded = true;
+            }
             
             
         }
@@ -51,8 +61,9 @@ namespace _netApplet_Runtime_Library
         private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             string fileName = args.Name.Split(',')[0];
+            string assemblyFile = string.Format("{0}\\{1}.dll", RuntimelibraryRoot, fileName);
             
-            return Assembly.LoadFile(string.Format("{0}\\{1}.dll", RuntimelibraryRoot, fileName));
+            return File.Exists(assemblyFile) ? Assembly.LoadFile(assemblyFile) : null;
 
         }
 
@@ -60,6 +71,8 @@ namespace _netApplet_Runtime_Library
 
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
+            // 在副本上重构, SetData 给出的 url 留给下一次调用
+            string hostUrl = this.hostUrl;
             if (!hostUrl.ToLower().StartsWith("~/applet/localhost/"))
             {
                 returnValue = "-ERR 资源路径格式错误 ! 在IE中调用Applet需使用 ~/applet/localhost 路径格式 .";
@@ -116,8 +129,11 @@ namespace _netApplet_Runtime_Library
             get {
                 try
                 {
-                    object o = Registry.LocalMachine.OpenSubKey("SOFTWARE\\lanlaTo Runtime Library").GetValue("Root");
-                    return o.ToString().TrimEnd('\\');
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\lanlaTo Runtime Library"))
+                    {
+                        object o = key.GetValue("Root");
+                        return o.ToString().TrimEnd('\\');
+                    }
                 }
                 catch
                 {
@@ -130,6 +146,7 @@ namespace _netApplet_Runtime_Library
         public void SetData(string url, string formdataString)
         {
             hostUrl = url;
+            ClearSentFormData();
 
             if ((formdataString != null) && (formdataString.Length > 0))
             {
@@ -145,11 +162,26 @@ namespace _netApplet_Runtime_Library
 
         public void SetForm(string name, string value)
         {
+            ClearSentFormData();
             formData.Add(name, value);
+        }
+
+        /// <summary>
+        /// 已发送的表单数据不再随下一个请求发送
+        /// </summary>
+        void ClearSentFormData()
+        {
+            if (formDataSent)
+            {
+                formData = new UriResourceNameValueCollection();
+                formDataSent = false;
+            }
         }
         
         public void InvokeHttpVerb(string verb)
         {
+            if (this.backgroundWorker1.IsBusy) return;
+            formDataSent = true;
             returnValue=string.Empty;
             if (OnDownloadStart != null) OnDownloadStart();
             this.backgroundWorker1.RunWorkerAsync(verb);
@@ -162,16 +194,20 @@ namespace _netApplet_Runtime_Library
         }
         public string IsAdministrator()
         {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
-
-            string version = key.GetValue("CurrentVersion").ToString();
+            string version;
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion"))
+            {
+                version = key.GetValue("CurrentVersion").ToString();
+            }
             int major = int.Parse(version.Substring(0, 1));
 
             if (major > 5)
             {
-                WindowsIdentity identity = WindowsIdentity.GetCurrent();
-                WindowsPrincipal principal = new WindowsPrincipal(identity);
-                return principal.IsInRole(WindowsBuiltInRole.Administrator) ? "1" : "0";
+                using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+                {
+                    WindowsPrincipal principal = new WindowsPrincipal(identity);
+                    return principal.IsInRole(WindowsBuiltInRole.Administrator) ? "1" : "0";
+                }
             }
             else
             {
@@ -183,15 +219,17 @@ namespace _netApplet_Runtime_Library
 
         #region IObjectSafety 成员
 
+        // 控件不标记为对不受信任的调用者与数据安全: IE 只在允许未标记控件的区域 (如受信任的站点) 让页面脚本驱动它
         public void GetInterfacceSafyOptions(int riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
-            pdwSupportedOptions = 1;
-            pdwEnabledOptions = 2;
+            pdwSupportedOptions = 0;
+            pdwEnabledOptions = 0;
         }
 
         public void SetInterfaceSafetyOptions(int riid, int dwOptionsSetMask, int dwEnabledOptions)
         {
-            
+            // E_FAIL: 不支持所要求的安全选项
+            if ((dwOptionsSetMask & dwEnabledOptions) != 0) throw new COMException("不支持的安全选项", unchecked((int)0x80004005));
         }
 
         #endregion
