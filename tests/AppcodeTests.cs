@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using WelroRa.URIResource;
 using Xunit;
 
@@ -35,10 +36,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AppcodeFileReadsFileOpenElsewhere()
+        {
+            string file = Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(file, new byte[] { 1, 2 });
+            using (System.IO.File.OpenRead(file))
+            {
+                URI uri = Call("appcode/Shop/Download?f=" + file, "Post");
+                Assert.Equal(new byte[] { 1, 2 }, uri.ResponseFile.FileContent);
+                Assert.Equal(Path.GetFileName(file), uri.ResponseFile.FileName);
+            }
+            System.IO.File.Delete(file);
+        }
+
+        [Fact]
         public void AppcodeChecksPSAndRS()
         {
             Assert.Equal("-ERR Close No Allow Execution", Call("appcode/Shop/Close", "Post").Content);
             Assert.EndsWith("Not Found", Call("appcode/Vault", "Post").Content);
+            new TicketSecurity { PS = "superadmin" }.During(() => Assert.Equal("-ERR Close No Allow Execution", Call("appcode/Shop/Close", "Post").Content));
+            Assert.StartsWith("-ERR ", Call("appcode/Shop/Hidden", "Post").Content);
             new TicketSecurity { PS = "user,admin" }.During(() => Assert.Equal("+OK closed", Call("appcode/Shop/Close", "Post").Content));
             new TicketSecurity { RS = "admin" }.During(() => Assert.Equal("+OK admin buy", Call("appcode/Shop/Buy", "Post").Content));
             new TicketSecurity { RS = "boss" }.During(() => Assert.Equal("+OK vault", Call("appcode/Vault", "Post").Content));
@@ -62,6 +79,7 @@ namespace Tests
             UD.Instance().E(ud => error = ud.Document).P("Account/Deny", "Tests", "Tests.Res").S(ud => { throw new Exception("no success"); });
             Assert.Equal("{\"status\":401,\"message\":\"denied\"}", error.ToJson());
             Assert.Throws<Exception>(() => UD.Instance().P("Account/Deny", "Tests", "Tests.Res"));
+            Assert.Throws<Exception>(() => UD.Instance().Setmethod("head").P("Account/Load", "Tests", "Tests.Res"));
 
             URI forged = URI.Instance("appcode/Account/Load", "Tests", "Tests.Res");
             forged.Form.Add("_syvivia_codeiscalledfrom_csharp", "1");

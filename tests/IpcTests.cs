@@ -10,7 +10,7 @@ namespace Tests
 
         static URI Call(string location, string ipcPoint)
         {
-            URI uri = URI.Instance(location);
+            URI uri = TicketSecurity.Trusted(URI.Instance(location));
             uri.Form.Add("a", "1");
             uri.Form.Add("ipc_point", ipcPoint);
             uri.RequestFile.FileContent = new byte[] { 7, 8, 9 };
@@ -26,6 +26,12 @@ namespace Tests
             Assert.Equal(new byte[] { 7, 8, 9 }, uri.ResponseFile.FileContent);
             Assert.Equal(string.Empty, DemoApplet.syviviaAppletGlobal.LoadedRoot);
             Assert.Equal("+OK deleted", Call("ipc/demo/Echo/Hello?httpmethod=del", appletDll).Content);
+            Assert.StartsWith("-ERR ", Call("ipc/demo/Echo/Secret", appletDll).Content);
+
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[] { 3 });
+            using (File.OpenRead(file)) Assert.Equal(new byte[] { 3 }, Call("ipc/demo/Echo/Read?f=" + file, appletDll).ResponseFile.FileContent);
+            File.Delete(file);
         }
 
         [Fact]
@@ -33,6 +39,7 @@ namespace Tests
         {
             Assert.Equal("-ERR File Not Exists", Call("ipc/demo/Echo/Hello", appletDll + ".missing").Content);
             URI unmapped = URI.Instance("ipc/unmapped/Echo/Hello");
+            unmapped.Form.Add("ipc_point", appletDll);
             unmapped.Post();
             Assert.StartsWith("-ERR ipc_point Not Found", unmapped.Content);
         }

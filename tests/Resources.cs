@@ -13,6 +13,8 @@ namespace Tests.Res
         public void Buy() { Msg("buy " + Query["q"]); }
         public void Buy_Get() { Msg("get buy"); }
         [PS("admin")] public void Close() { Msg("closed"); }
+        void Hidden() { Msg("hidden"); }
+        public void Download() { File(Query["f"]); }
 
         public class Item : URIResource
         {
@@ -68,6 +70,15 @@ namespace Tests
         public override string getUserticketKeyValue(string key)
         {
             return key == "PS" ? PS : key == "RS" ? RS : key == "ID" ? ID : string.Empty;
+        }
+
+        /// <summary>Adds the ticket that UD adds, so the form may name rpc_point and ipc_point.</summary>
+        public static URI Trusted(URI uri)
+        {
+            UDTicket ticket = new UDTicket();
+            uri.Form.Add("_syvivia_codeiscalledfrom_csharp_ID", ticket.ID);
+            uri.Form.Add("_syvivia_codeiscalledfrom_csharp_Signature", ticket.Signature);
+            return uri;
         }
 
         /// <summary>Registers this security for the call, then puts a plain one back.</summary>

@@ -21,9 +21,9 @@ namespace Tests
             return free;
         }
 
-        static URI Post(string location, string formKey, string formValue)
+        static URI Post(string location, string formKey, string formValue, bool trusted = false)
         {
-            URI uri = URI.Instance(location);
+            URI uri = trusted ? TicketSecurity.Trusted(URI.Instance(location)) : URI.Instance(location);
             uri.Form.Add(formKey, formValue);
             uri.Post();
             return uri;
@@ -40,7 +40,9 @@ namespace Tests
             put.Put();
             Assert.Contains("\"query\":{\"httpmethod\":\"put\"}", put.Content);
 
-            Assert.Contains("\"path\":\"/other/T/A\"", Post("rpc/nomap/T/A", "rpc_point", string.Format("127.0.0.1:{0}/other", port)).Content);
+            Assert.Contains("\"path\":\"/other/T/A\"", Post("rpc/nomap/T/A", "rpc_point", string.Format("127.0.0.1:{0}/other", port), true).Content);
+            Assert.StartsWith("-ERR rpc_point Not Found", Post("rpc/nomap/T/A", "rpc_point", string.Format("127.0.0.1:{0}/other", port)).Content);
+            Assert.Contains("\"query\":{\"y\":\"a&b c\"}", Post("rpc/rpcsite/T/A?y=a%26b%20c", "a", "1").Content);
             Assert.Contains("\"path\":\"/full/p\",\"query\":{\"y\":\"2\"}", Post(string.Format("http://127.0.0.1:{0}/full/p?y=2", port), "a", "1").Content);
 
             URI upload = URI.Instance("rpc/rpcsite/Type/Upload");
@@ -55,7 +57,7 @@ namespace Tests
         public void RpcErrors()
         {
             Assert.StartsWith("-ERR rpc_point Not Found", Post("rpc/unmapped/T/A", "a", "1").Content);
-            Assert.StartsWith("-ERR ", Post("rpc/x/T/A", "rpc_point", string.Format("127.0.0.1:{0}/app", FreePort())).Content);
+            Assert.StartsWith("-ERR ", Post("rpc/x/T/A", "rpc_point", string.Format("127.0.0.1:{0}/app", FreePort()), true).Content);
         }
 
         [Fact]

@@ -72,7 +72,7 @@ namespace Tests
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "<Interceptors><Interceptor Type=\"Tests.CountingInterceptor,Tests\"><IUriResource Type=\"Tests.Res._Shop\">"
-                + "<Method Name=\"Buy\" Point=\"Preinovke,Postinvoke\" /><Object><Method Name=\"*\" Point=\"Preinovke\" /></Object>"
+                + "<Method Name=\"Buy\" Point=\"Preinovke,Postinvoke\" /><Method Name=\"Sell\" Point=\"Other\" /><Object><Method Name=\"*\" Point=\"Preinovke\" /></Object>"
                 + "</IUriResource></Interceptor></Interceptors>");
             URIResourceInterceptor.SetInterceptorXml(file);
             File.Delete(file);

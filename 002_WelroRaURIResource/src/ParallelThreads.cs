@@ -177,7 +177,8 @@ namespace WelroRa.URIResource
             _threadListDataIndex = buildParallelThreadDataIndex(ls.Count);
 
             // All threads are created before any starts, so _threadList is complete before workers
-            // run.
+            // run; threads of an earlier run are dropped so the indexes below start at this run's.
+            _threadList.Clear();
             for (int light = 0; light < _threadCount; light++)
             {
                 Thread t = new Thread(_itemthreadwork);
@@ -225,6 +226,7 @@ namespace WelroRa.URIResource
             _threadListData = ls;
             _threadListDataIndex = buildParallelThreadDataIndex(ls.Count);
 
+            _threadList.Clear();
             for (int light = 0; light < _threadCount; light++)
             {
                 Thread t = new Thread(_listthreadwork);

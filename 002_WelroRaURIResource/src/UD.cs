@@ -286,7 +286,7 @@ namespace WelroRa.URIResource
                         _responsecontent = resource.Content;
                         break;
                     default:
-                        _responsecontent = string.Format("Method Name {0} Is Error", _method);
+                        _responsecontent = string.Format("-ERR Method Name {0} Is Error", _method);
                         break;
                 }
                 if (resource.ResponseFile.FileContent.Length > 0)

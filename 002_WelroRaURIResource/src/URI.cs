@@ -333,7 +333,7 @@ namespace WelroRa.URIResource {
         MethodInfo getMethodInfo(IUriResource res, string funcN) {
             MethodInfo mi = null;
             for (Type t = res.GetType(); !t.Equals(typeof(object)); t = t.BaseType) {
-                mi = t.GetMethod(funcN, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase | BindingFlags.NonPublic, Type.DefaultBinder, new Type[0], new ParameterModifier[0]);
+                mi = t.GetMethod(funcN, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, Type.DefaultBinder, new Type[0], new ParameterModifier[0]);
                 if (mi != null) {
                     break;
                 }
@@ -350,8 +350,9 @@ namespace WelroRa.URIResource {
                 }
 
                 if (_PSList.Count > 0) {
-                    string vstr_ps = IoC.BuildUp<URISecurity>().getUserticketKeyValue("PS").ToLower();
-                    if (!_PSList.Exists(p => vstr_ps.IndexOf(p) >= 0)) throw new Exception(string.Format("{0} No Allow Execution", mi.Name));
+                    // 用户票据的 PS 以逗号分隔, 逐项完全比较
+                    string[] vstr_ps = IoC.BuildUp<URISecurity>().getUserticketKeyValue("PS").ToLower().Split(',');
+                    if (!_PSList.Exists(p => Array.Exists(vstr_ps, v => v.Trim() == p))) throw new Exception(string.Format("{0} No Allow Execution", mi.Name));
                 }
             }
 
@@ -370,7 +371,7 @@ namespace WelroRa.URIResource {
             if (this.Path.Count < 1) return;
             Type nestedType = t.GetNestedType(this.Path[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
             if (nestedType != null && nestedType.GetInterface("IUriResource", true) != null) {
-                URIResource _entity = IoC.BuildUp(nestedType) as URIResource;
+                IUriResource _entity = IoC.BuildUp(nestedType) as IUriResource;
                 res = _entity;
                 entityType = nestedType;
                 adjustResourcePath(res);
@@ -583,7 +584,7 @@ namespace WelroRa.URIResource {
             if (vuri_host_lower == "rpc" || vuri_host_lower == "agent") {
                 #region "rpc://<assemblyname>|<rpcpoint>/<typename>/<action>/<action>/<action>... ..."
                 string vstr_arpc_point = string.Empty;
-                if (Form.ContainsKey("rpc_point")) vstr_arpc_point = Form["rpc_point"];
+                if (Form.ContainsKey("rpc_point") && trustedCall()) vstr_arpc_point = Form["rpc_point"];
                 else {
                     if (URIMap.Instance.Contains(this.assemblyName)) vstr_arpc_point = URIMap.Instance[this.assemblyName];
                 }
@@ -608,7 +609,7 @@ namespace WelroRa.URIResource {
                 foreach (string key in Query.AllKeys) {
                     string vkey = key;
                     if (vstr_query.Length > 0) vstr_query += "&";
-                    vstr_query += string.Format("{0}={1}", vkey, Query[vkey]);
+                    vstr_query += string.Format("{0}={1}", vkey, HttpUtility.UrlEncode(Query[vkey]));
                 }
             }
 
@@ -625,7 +626,7 @@ namespace WelroRa.URIResource {
 
             if (vstr_apppathstring.IndexOf("://") < 0) {
                 string vstr_protocol = "http://";
-                if (Form.ContainsKey("_syvivia_protocol")) vstr_protocol = Form["_syvivia_protocol"];
+                if (Form.ContainsKey("_syvivia_protocol") && trustedCall()) vstr_protocol = Form["_syvivia_protocol"];
                 vstr_apppathstring = string.Format("{0}{1}", vstr_protocol, vstr_apppathstring);
             }
 
@@ -706,12 +707,19 @@ namespace WelroRa.URIResource {
         }
 
         /// <summary>
+        /// 请求是否带有本进程 C# 调用的票据 (UDTicket); 只有这样的请求可用表单指定 rpc_point, ipc_point 与协议
+        /// </summary>
+        bool trustedCall() {
+            return IoC.BuildUp<UDTicket>().Verify(Form["_syvivia_codeiscalledfrom_csharp_ID"], Form["_syvivia_codeiscalledfrom_csharp_Signature"]);
+        }
+
+        /// <summary>
         /// 使用 AppDomain 加载外部的程序集
         /// </summary>
         void ipc() {
             string vstr_appcode = string.Empty;
 
-            if (Form.ContainsKey("ipc_point")) vstr_appcode = Form["ipc_point"];
+            if (Form.ContainsKey("ipc_point") && trustedCall()) vstr_appcode = Form["ipc_point"];
             else {
                 if (URIMap.Instance.Contains(this.assemblyName)) vstr_appcode = URIMap.Instance[this.assemblyName];
             }

@@ -123,9 +123,9 @@ namespace WelroRa.URIResource
         public void File(string absoluteFileName)
         {
             ContentType = "application/octect-stream";
-            ResponseFile.FileName = absoluteFileName.Substring(absoluteFileName.LastIndexOf("/") + 1);
+            ResponseFile.FileName = absoluteFileName.Substring(absoluteFileName.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
 
-            using (FileStream fi = new FileStream(absoluteFileName, FileMode.Open))
+            using (FileStream fi = new FileStream(absoluteFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (BinaryReader binaryReader = new BinaryReader(fi))
                 {

@@ -169,7 +169,7 @@ namespace WelroRa.URIResource
             this.ResponseFile.FileName = relativeFileName.Substring(relativeFileName.LastIndexOf("/") + 1);
             // Resolves the path through the current HttpContext, so this only works while a web
             // request is in progress; the file must already exist.
-            using (FileStream file = new FileStream(System.Web.HttpContext.Current.Server.MapPath(relativeFileName), FileMode.Open))
+            using (FileStream file = new FileStream(System.Web.HttpContext.Current.Server.MapPath(relativeFileName), FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (BinaryReader br = new BinaryReader(file))
                 {

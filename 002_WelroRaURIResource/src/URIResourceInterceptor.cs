@@ -56,10 +56,11 @@ namespace WelroRa.URIResource
         {
             string resType = res.GetType().FullName;
 
-            // This read happens outside the lock, so it can run while another thread is adding to
-            // the dictionary.
-            if (interceptorDict.ContainsKey(resType))
-                return interceptorDict[resType];
+            lock (interceptorDict_Lock)
+            {
+                if (interceptorDict.ContainsKey(resType))
+                    return interceptorDict[resType];
+            }
 
             // The interceptor is named on the parent element as "TypeName,AssemblyName"; any
             // further comma makes more than two parts and is rejected.
@@ -103,11 +104,11 @@ namespace WelroRa.URIResource
             if (res.Path.Guidstring.Length > 0)
                 obj = config.SelectSingleNode("Object");
 
-            bool MethodNameSet = false, PointSet = false;
             foreach (XmlNode item in obj.ChildNodes)
             {
                 if (item.Name.Equals("Method", StringComparison.OrdinalIgnoreCase))
                 {
+                    bool MethodNameSet = false, PointSet = false;
                     // Name "*" matches any method; otherwise the match ignores case.
                     if (item.Attributes["Name"].InnerText.Equals(methodName, StringComparison.OrdinalIgnoreCase) || item.Attributes["Name"].InnerText.Equals("*"))
                         MethodNameSet = true;
@@ -115,8 +116,7 @@ namespace WelroRa.URIResource
                     // points, e.g. "Preinovke,Postinvoke" matches both.
                     if (item.Attributes["Point"].InnerText.Equals("*") || item.Attributes["Point"].InnerText.ToLower().IndexOf(point.ToLower()) >= 0)
                         PointSet = true;
-                    // The flags are not reset between Method elements, so a name match on one
-                    // element and a point match on a later one together return true.
+                    // Name and point must both match on the same Method element.
                     if (MethodNameSet && PointSet)
                         return true;
                 }

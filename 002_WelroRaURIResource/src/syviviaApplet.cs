@@ -73,7 +73,7 @@ namespace WelroRa.URIResource
         {
             ContentType = "application/octect-stream";
             ResponseFile.FileName = new FileInfo(fileName).Name;
-            using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+            using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (BinaryReader binaryReader = new BinaryReader(fileStream))
                 {
@@ -235,9 +235,9 @@ namespace WelroRa.URIResource
         // 仅查找派生处理类中声明的无参数动作方法
         private MethodInfo FindActionMethod(string name)
         {
-            // Parameterless methods declared in a subclass are the only ones accepted, so base
-            // members such as Get or Msg cannot be called as actions by name.
-            MethodInfo method = this.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
+            // Public parameterless methods declared in a subclass are the only ones accepted, so
+            // private helpers and base members such as Get or Msg cannot be called as actions by name.
+            MethodInfo method = this.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
             if (method == null || method.GetParameters().Length != 0)
                 return null;
             Type declaringType = method.GetBaseDefinition().DeclaringType;

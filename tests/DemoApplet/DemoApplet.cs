@@ -26,6 +26,16 @@ namespace DemoApplet
             Msg(string.Format("a={0} x={1} root={2}", Form["a"], Query["x"], syviviaAppletGlobal.LoadedRoot));
         }
 
+        void Secret_Post()
+        {
+            Msg("secret");
+        }
+
+        public void Read_Post()
+        {
+            File(Query["f"]);
+        }
+
         public override void Delete()
         {
             Msg("deleted");
