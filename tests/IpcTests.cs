@@ -6,7 +6,7 @@ namespace Tests
 {
     public class IpcTests
     {
-        static readonly string appletDll = typeof(DemoApplet.Echo).Assembly.Location;
+        static readonly string appletDll = typeof(Demo.Applet.Echo).Assembly.Location;
 
         static URI Call(string location, string ipcPoint)
         {
@@ -24,7 +24,7 @@ namespace Tests
             URI uri = Call("ipc/demo/Echo/Hello?x=1", appletDll);
             Assert.Equal("+OK a=1 x=1 root=" + Path.GetDirectoryName(appletDll), uri.Content);
             Assert.Equal(new byte[] { 7, 8, 9 }, uri.ResponseFile.FileContent);
-            Assert.Equal(string.Empty, DemoApplet.syviviaAppletGlobal.LoadedRoot);
+            Assert.Equal(string.Empty, Demo.Applet.syviviaAppletGlobal.LoadedRoot);
             Assert.Equal("+OK deleted", Call("ipc/demo/Echo/Hello?httpmethod=del", appletDll).Content);
             Assert.StartsWith("-ERR ", Call("ipc/demo/Echo/Secret", appletDll).Content);
 

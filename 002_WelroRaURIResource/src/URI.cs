@@ -732,7 +732,7 @@ namespace WelroRa.URIResource {
 
             string typeNameT = this.typeName;
 
-            string domainName = _fileInfo.Name.Substring(0, _fileInfo.Name.IndexOf('.'));
+            string domainName = _fileInfo.Name.Substring(0, _fileInfo.Name.LastIndexOf('.'));
             string assemblyName = domainName;
             AppDomainSetup setup = new AppDomainSetup();
             setup.ApplicationBase = _fileInfo.DirectoryName;

@@ -1,6 +1,6 @@
 using WelroRa.URIResource;
 
-namespace DemoApplet
+namespace Demo.Applet
 {
     /// <summary>
     /// The applet assembly's global object: Load keeps the Root it was given.
