@@ -527,15 +527,7 @@ namespace WelroRa.URIResource {
             //客户端标识为C#调用的资源对象
             if (_entity == null && Form.ContainsKey("_syvivia_codeiscalledfrom_csharp")) {
                 //认证信任
-                bool _trusted = false;
-
-                string _trustedid = string.Empty;
-                if (Form.ContainsKey("_syvivia_codeiscalledfrom_csharp_ID")) _trustedid = Form["_syvivia_codeiscalledfrom_csharp_ID"];
-
-                string _signature = string.Empty;
-                if (Form.ContainsKey("_syvivia_codeiscalledfrom_csharp_Signature")) _signature = Form["_syvivia_codeiscalledfrom_csharp_Signature"];
-
-                _trusted = IoC.BuildUp<UDTicket>().Verify(_trustedid, _signature);
+                bool _trusted = trustedCall();
 
                 if (_trusted) {
                     t = _asm.GetType(defaultNameSpaceName + typeName, false, true);
