@@ -39,14 +39,14 @@ namespace Tests
         public void AppcodeFileReadsFileOpenElsewhere()
         {
             string file = Path.GetTempFileName();
-            System.IO.File.WriteAllBytes(file, new byte[] { 1, 2 });
-            using (System.IO.File.OpenRead(file))
+            File.WriteAllBytes(file, new byte[] { 1, 2 });
+            using (File.OpenRead(file))
             {
                 URI uri = Call("appcode/Shop/Download?f=" + file, "Post");
                 Assert.Equal(new byte[] { 1, 2 }, uri.ResponseFile.FileContent);
                 Assert.Equal(Path.GetFileName(file), uri.ResponseFile.FileName);
             }
-            System.IO.File.Delete(file);
+            File.Delete(file);
         }
 
         [Fact]
