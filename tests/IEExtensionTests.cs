@@ -56,7 +56,7 @@ namespace Tests
             if (Registry.LocalMachine.OpenSubKey("SOFTWARE\\lanlaTo Runtime Library") == null)
                 Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\lanlaTo Runtime Library", extension.RuntimelibraryRoot);
             int supported, enabled;
-            ((IObjectSafety)extension).GetInterfacceSafyOptions(0, out supported, out enabled);
+            ((IObjectSafety)extension).GetInterfaceSafetyOptions(0, out supported, out enabled);
             Assert.Equal(0, supported);
             Assert.Equal(0, enabled);
             Assert.Throws<COMException>(() => ((IObjectSafety)extension).SetInterfaceSafetyOptions(0, 1, 1));

@@ -220,7 +220,7 @@ namespace _netApplet_Runtime_Library
         #region IObjectSafety 成员
 
         // 控件不标记为对不受信任的调用者与数据安全: IE 只在允许未标记控件的区域 (如受信任的站点) 让页面脚本驱动它
-        public void GetInterfacceSafyOptions(int riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
+        public void GetInterfaceSafetyOptions(int riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
             pdwSupportedOptions = 0;
             pdwEnabledOptions = 0;
@@ -281,7 +281,7 @@ namespace _netApplet_Runtime_Library
     [Guid("CB5BDC81-93C1-11CF-8F20-00805F2CD064"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IObjectSafety
     {
-        void GetInterfacceSafyOptions(int riid, out int pdwSupportedOptions, out int pdwEnabledOptions);
+        void GetInterfaceSafetyOptions(int riid, out int pdwSupportedOptions, out int pdwEnabledOptions);
         void SetInterfaceSafetyOptions(int riid, int dwOptionsSetMask, int dwEnabledOptions);
     }
 }
