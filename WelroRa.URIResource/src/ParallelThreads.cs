@@ -38,7 +38,7 @@ namespace WelroRa.URIResource
             _threadListResult = new List<List<R>>();
             // One result list per thread index; workers only ever add to their own slot, which is
             // why the lists need no locking.
-            for (int light = 0; light < _threadCount; light++) _threadListResult.Add(new List<R>());
+            for (int i = 0; i < _threadCount; i++) _threadListResult.Add(new List<R>());
             _heartTick = new HeartTick();
         }
         public ParallelThreads()
@@ -72,32 +72,32 @@ namespace WelroRa.URIResource
             List<ParallelThreadDataIndex> ls = new List<ParallelThreadDataIndex>();
             if (_threadCount == 1)
             {
-                ParallelThreadDataIndex pI = new ParallelThreadDataIndex();
-                pI.SIndex = 0;
-                pI.EIndex = all;
-                ls.Add(pI);
+                ParallelThreadDataIndex index = new ParallelThreadDataIndex();
+                index.SIndex = 0;
+                index.EIndex = all;
+                ls.Add(index);
             }
             else
             {
                 // Integer division; the last range takes whatever the first _threadCount - 1
                 // ranges leave over.
                 Int32 avg = (all / _threadCount);
-                ParallelThreadDataIndex pI = new ParallelThreadDataIndex();
-                for (int light = 0; light < (_threadCount - 1); light++)
+                ParallelThreadDataIndex index = new ParallelThreadDataIndex();
+                for (int i = 0; i < (_threadCount - 1); i++)
                 {
-                    pI = new ParallelThreadDataIndex();
-                    pI.SIndex = light * avg;
-                    pI.EIndex = (light + 1) * avg;
-                    ls.Add(pI);
+                    index = new ParallelThreadDataIndex();
+                    index.SIndex = i * avg;
+                    index.EIndex = (i + 1) * avg;
+                    ls.Add(index);
                 }
                 // When avg is 0 this is skipped and only zero-length ranges exist, so runAll*
                 // drops to one thread whenever the count is below the thread count.
-                if (pI.EIndex < all)
+                if (index.EIndex < all)
                 {
-                    ParallelThreadDataIndex pII = new ParallelThreadDataIndex();
-                    pII.SIndex = pI.EIndex;
-                    pII.EIndex = all;
-                    ls.Add(pII);
+                    ParallelThreadDataIndex lastIndex = new ParallelThreadDataIndex();
+                    lastIndex.SIndex = index.EIndex;
+                    lastIndex.EIndex = all;
+                    ls.Add(lastIndex);
                 }
             }
             return ls;
@@ -121,10 +121,10 @@ namespace WelroRa.URIResource
             // threadID is the Start argument and doubles as the index into both the range list and
             // the result list.
             ParallelThreadDataIndex index = _threadListDataIndex[threadID];
-            for (int light = index.SIndex; light < index.EIndex; light++)
+            for (int i = index.SIndex; i < index.EIndex; i++)
             {
                 if (_cancelThreadWorking) return;
-                T t = _threadListData[light];
+                T t = _threadListData[i];
                 // A failing item is swallowed and adds no result, so the returned list can be
                 // shorter than the input and its order cannot be matched back by position.
                 try
@@ -179,15 +179,15 @@ namespace WelroRa.URIResource
             // All threads are created before any starts, so _threadList is complete before workers
             // run; threads of an earlier run are dropped so the indexes below start at this run's.
             _threadList.Clear();
-            for (int light = 0; light < _threadCount; light++)
+            for (int i = 0; i < _threadCount; i++)
             {
                 Thread t = new Thread(_itemthreadwork);
                 t.IsBackground = true;
                 _threadList.Add(t);
             }
 
-            for (int light = 0; light < _threadCount; light++)
-                _threadList[light].Start(light);
+            for (int i = 0; i < _threadCount; i++)
+                _threadList[i].Start(i);
         }
         // 等待所有子线程退出
         public void waitforAllThreadsExit()
@@ -199,8 +199,8 @@ namespace WelroRa.URIResource
         {
             // Only stops workers at their next item check; an item already running finishes first.
             if (cancelThreadWorking) _cancelThreadWorking = true;
-            for (int light = 0; light < _threadCount; light++)
-                _threadList[light].Join();
+            for (int i = 0; i < _threadCount; i++)
+                _threadList[i].Join();
         }
         // 找回所有线程工作结果
         public List<R> RetrieveParallelThreadResult()
@@ -208,8 +208,8 @@ namespace WelroRa.URIResource
             // Results come back grouped by thread in range order; order inside each thread follows
             // its range.
             List<R> ls = new List<R>();
-            for (int light = 0; light < _threadCount; light++)
-                ls.AddRange(_threadListResult[light]);
+            for (int i = 0; i < _threadCount; i++)
+                ls.AddRange(_threadListResult[i]);
             return ls;
         }
         // 单个子项运行环境方法接口
@@ -227,15 +227,15 @@ namespace WelroRa.URIResource
             _threadListDataIndex = buildParallelThreadDataIndex(ls.Count);
 
             _threadList.Clear();
-            for (int light = 0; light < _threadCount; light++)
+            for (int i = 0; i < _threadCount; i++)
             {
                 Thread t = new Thread(_listthreadwork);
                 t.IsBackground = true;
                 _threadList.Add(t);
             }
 
-            for (int light = 0; light < _threadCount; light++)
-                _threadList[light].Start(light);
+            for (int i = 0; i < _threadCount; i++)
+                _threadList[i].Start(i);
         }
         /// <summary>
         /// Each thread gets its whole range in one call and adds at most one result.
