@@ -39,13 +39,13 @@ namespace WelroRa.URIResource {
         protected URI(string location) : this() {
             this.location = location;
             if (this.location.IndexOf("://") < 0) {
-                string sorlc = this.location.ToLower();
+                string lowerLocation = this.location.ToLower();
 
-                if (!sorlc.StartsWith("appcode/")
-                 && !sorlc.StartsWith("ipc/")
-                 && !sorlc.StartsWith("rpc/")
-                 && !sorlc.StartsWith("agent/")
-                 && !sorlc.StartsWith("batch/")) {
+                if (!lowerLocation.StartsWith("appcode/")
+                 && !lowerLocation.StartsWith("ipc/")
+                 && !lowerLocation.StartsWith("rpc/")
+                 && !lowerLocation.StartsWith("agent/")
+                 && !lowerLocation.StartsWith("batch/")) {
                     this.location = string.Format("applet://appcode/{0}", this.location);
                 }
                 else {
@@ -261,26 +261,25 @@ namespace WelroRa.URIResource {
         /// 调用 Http 操作
         /// </summary>
         public void InvokeHttpVerb() {
-            int parseLocationConfition = 0;
+            int parseLocationCondition = 0;
 
-            string sorlc_tp = uri.Authority.ToLower();
-            if (sorlc_tp == "appcode" || sorlc_tp == "batch") parseLocationConfition = 1;
+            string authority = uri.Authority.ToLower();
+            if (authority == "appcode" || authority == "batch") parseLocationCondition = 1;
 
             List<string> newPathList = new List<string>();
 
-            foreach (string _item in uri.LocalPath.TrimStart('/').TrimEnd('/').Split('/')) {
-                string item = _item;
+            foreach (string item in uri.LocalPath.TrimStart('/').TrimEnd('/').Split('/')) {
                 if (item.Trim().Length == 0) continue;
 
-                switch (parseLocationConfition) {
+                switch (parseLocationCondition) {
                     case 0:
                         this.assemblyName = item;
-                        parseLocationConfition = 1;
+                        parseLocationCondition = 1;
                         break;
 
                     case 1:
                         typeName = item;
-                        parseLocationConfition = 2;
+                        parseLocationCondition = 2;
                         break;
 
                     case 2:
@@ -292,11 +291,10 @@ namespace WelroRa.URIResource {
             if (newPathList.Count > 0) this.Path.Assign(newPathList.ToArray());
 
             foreach (string pair in uri.Query.TrimStart('?').Split('&')) {
-                string _pair = pair;
-                if (_pair.Trim().Length == 0) continue;
-                string[] _kv = _pair.Split('=');
-                if (_kv.Length == 2) {
-                    if (!this.Query.ContainsKey(_kv[0])) this.Query.Add(_kv[0], HttpUtility.UrlDecode(_kv[1]));
+                if (pair.Trim().Length == 0) continue;
+                string[] keyValue = pair.Split('=');
+                if (keyValue.Length == 2) {
+                    if (!this.Query.ContainsKey(keyValue[0])) this.Query.Add(keyValue[0], HttpUtility.UrlDecode(keyValue[1]));
                 }
             }
 
@@ -527,9 +525,7 @@ namespace WelroRa.URIResource {
             //客户端标识为C#调用的资源对象
             if (_entity == null && Form.ContainsKey("_syvivia_codeiscalledfrom_csharp")) {
                 //认证信任
-                bool _trusted = trustedCall();
-
-                if (_trusted) {
+                if (trustedCall()) {
                     t = _asm.GetType(defaultNameSpaceName + typeName, false, true);
                     if (t != null && t.GetInterface("IUriResource", true) != null) {
                         if (this.Path.Count > 0) GetNestedURIResource(t, ref _entity, ref entityType);
@@ -599,9 +595,8 @@ namespace WelroRa.URIResource {
 
             if (this.Query.Count > 0) {
                 foreach (string key in Query.AllKeys) {
-                    string vkey = key;
                     if (vstr_query.Length > 0) vstr_query += "&";
-                    vstr_query += string.Format("{0}={1}", vkey, HttpUtility.UrlEncode(Query[vkey]));
+                    vstr_query += string.Format("{0}={1}", key, HttpUtility.UrlEncode(Query[key]));
                 }
             }
 
@@ -635,9 +630,8 @@ namespace WelroRa.URIResource {
                     }
                     else {
                         WebClientFile webClientFile = new WebClientFile();
-                        foreach (object key in Form.Keys) {
-                            string _key = (string)key;
-                            webClientFile.SetFieldValue(_key, Form[_key]);
+                        foreach (string key in Form.Keys) {
+                            webClientFile.SetFieldValue(key, Form[key]);
                         }
 
                         webClientFile.SetFieldValue("_syvivia_File", this.RequestFile.FileName, "application/octect-stream", this.RequestFile.FileContent);
@@ -654,10 +648,9 @@ namespace WelroRa.URIResource {
                         ContentType = "text/message";
                         using (MemoryStream _ms = new MemoryStream(response)) {
                             using (BinaryReader _br = new BinaryReader(_ms)) {
-                                byte[] barrayTmp = _br.ReadBytes(16);
-                                string sortebf = Encoding.UTF8.GetString(barrayTmp);
+                                string marker = Encoding.UTF8.GetString(_br.ReadBytes(16));
 
-                                if (sortebf == "text/multistream") {
+                                if (marker == "text/multistream") {
                                     int _count = 0;
 
                                     //message
@@ -672,9 +665,8 @@ namespace WelroRa.URIResource {
                                 else {
                                     //Call Old Site
                                     _ms.Position = 0;
-                                    byte[] newcontentbuffer = _br.ReadBytes(4);
-                                    string str4 = Encoding.UTF8.GetString(newcontentbuffer);
-                                    if (str4 == "+OK " || str4 == "-ERR") {
+                                    string prefix = Encoding.UTF8.GetString(_br.ReadBytes(4));
+                                    if (prefix == "+OK " || prefix == "-ERR") {
                                         Content = Encoding.UTF8.GetString(response);
                                     }
                                     else {
@@ -722,34 +714,31 @@ namespace WelroRa.URIResource {
 
             if (!_fileInfo.Exists) throw new Exception("File Not Exists");
 
-            string typeNameT = this.typeName;
-
             string domainName = _fileInfo.Name.Substring(0, _fileInfo.Name.LastIndexOf('.'));
-            string assemblyName = domainName;
             AppDomainSetup setup = new AppDomainSetup();
             setup.ApplicationBase = _fileInfo.DirectoryName;
 
             AppDomain ad = AppDomain.CreateDomain(domainName, null, setup);
 
             try {
-                object atn_global = ad.CreateInstanceAndUnwrap(domainName, string.Format("{0}.syviviaAppletGlobal", assemblyName));
+                object globalObject = ad.CreateInstanceAndUnwrap(domainName, string.Format("{0}.syviviaAppletGlobal", domainName));
 
-                syviviaAppletGlobal _global = atn_global as syviviaAppletGlobal;
-                if (_global != null) {
-                    _global.Root = _fileInfo.DirectoryName;
-                    _global.Load();
+                syviviaAppletGlobal appletGlobal = globalObject as syviviaAppletGlobal;
+                if (appletGlobal != null) {
+                    appletGlobal.Root = _fileInfo.DirectoryName;
+                    appletGlobal.Load();
                 }
 
-                object atn_applet = ad.CreateInstanceAndUnwrap(domainName, string.Format("{0}.{1}", assemblyName, typeNameT), true, (BindingFlags.CreateInstance), null, null, null, null, null);
+                object appletObject = ad.CreateInstanceAndUnwrap(domainName, string.Format("{0}.{1}", domainName, this.typeName), true, BindingFlags.CreateInstance, null, null, null, null, null);
 
-                syviviaApplet _aspntAppletEntity = atn_applet as syviviaApplet;
-                _aspntAppletEntity.Root = _fileInfo.DirectoryName;
+                syviviaApplet applet = appletObject as syviviaApplet;
+                applet.Root = _fileInfo.DirectoryName;
 
-                _aspntAppletEntity.Invoke(this.HttpMethod, this.Path.pathData, this.Form, this.Query, this.RequestFile.FileContent);
+                applet.Invoke(this.HttpMethod, this.Path.pathData, this.Form, this.Query, this.RequestFile.FileContent);
 
-                this.ContentType = _aspntAppletEntity.ContentType;
-                this.Content = _aspntAppletEntity.Content;
-                this.ResponseFile = _aspntAppletEntity.ResponseFile;
+                this.ContentType = applet.ContentType;
+                this.Content = applet.Content;
+                this.ResponseFile = applet.ResponseFile;
             }
             catch (Exception ex) {
                 Err(URIException.DetailMessage(ex));
