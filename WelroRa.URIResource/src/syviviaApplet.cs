@@ -155,39 +155,36 @@ namespace WelroRa.URIResource
         {
             Err("The method syviviaApplet.Delete() is not implemented.");
         }
-        public void Invoke(string m, string[] p, UriResourceNameValueCollection f, UriResourceNameValueCollection q,byte[] _bytes)
+        public void Invoke(string verb, string[] path, UriResourceNameValueCollection form, UriResourceNameValueCollection query,byte[] bytes)
         {
             // Form entries are added to the existing collection, so a reused instance keeps
             // earlier values.
-            pathData.Assign(p);
-            foreach (var k in f.Keys)
+            pathData.Assign(path);
+            foreach (string key in form.Keys)
             {
-                string key = k as string;
-                formData.Add(key, f[key]);
+                formData.Add(key, form[key]);
             }
-            requestFile.FileContent = _bytes;
+            requestFile.FileContent = bytes;
             // Normalizes to the capitalized form the dispatch below compares against, e.g. "POST"
             // becomes "Post". An empty method string throws here, before the try block.
-            httpMethod = m[0].ToString().ToUpper() + m.ToLower().Substring(1);
-            foreach (var k in q.Keys)
+            httpMethod = verb[0].ToString().ToUpper() + verb.ToLower().Substring(1);
+            foreach (string key in query.Keys)
             {
-                string key = k as string;
                 // The "httpmethod" query key overrides the transport method and is not passed into
                 // Query; "del" maps to Delete, and any other value leaves the method unchanged.
                 if (key == "httpmethod")
                 {
-                    string vv = q[key];
-                    vv = vv.ToLower();
-                    if (vv == "put")
+                    string queryMethod = query[key].ToLower();
+                    if (queryMethod == "put")
                         httpMethod = "Put";
-                    else if (vv == "del")
+                    else if (queryMethod == "del")
                         httpMethod = "Delete";
-                    else if (vv == "get")
+                    else if (queryMethod == "get")
                         httpMethod = "Get";
                 }
                 else
                 {
-                    queryData.Add(key, q[key]);
+                    queryData.Add(key, query[key]);
                 }
             }
             try
@@ -230,7 +227,7 @@ namespace WelroRa.URIResource
                 // Errors, including those thrown by action methods, become a "-ERR" reply carrying
                 // the inner exception chain instead of propagating.
                 Err(URIException.DetailMessage(ex));
-            };
+            }
         }
         // 仅查找派生处理类中声明的无参数动作方法
         private MethodInfo FindActionMethod(string name)
