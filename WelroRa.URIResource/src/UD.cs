@@ -68,12 +68,12 @@ namespace WelroRa.URIResource
             // Full URLs pass through; otherwise names without a known prefix get "appcode/", e.g.
             // "user/list" becomes "appcode/user/list".
             if (action.IndexOf("://") > 0) return action;
-            string aa = action.ToLower();
-            if (   !aa.StartsWith("appcode/")
-                && !aa.StartsWith("agent/")
-                && !aa.StartsWith("ipc/")
-                && !aa.StartsWith("rpc/")
-                && !aa.StartsWith("batch/") ) action = string.Format("appcode/{0}", action);
+            string lowerAction = action.ToLower();
+            if (   !lowerAction.StartsWith("appcode/")
+                && !lowerAction.StartsWith("agent/")
+                && !lowerAction.StartsWith("ipc/")
+                && !lowerAction.StartsWith("rpc/")
+                && !lowerAction.StartsWith("batch/") ) action = string.Format("appcode/{0}", action);
             return action;
         }
 
@@ -114,9 +114,9 @@ namespace WelroRa.URIResource
             _parameter_func = _callback;
             return this;
         }
-        public UD SetHttpWebRequest(HttpWebRequestCallBack _callbak)
+        public UD SetHttpWebRequest(HttpWebRequestCallBack _callback)
         {
-            _httpwebrequest_func = _callbak;
+            _httpwebrequest_func = _callback;
             return this;
         }
         #endregion
@@ -138,10 +138,10 @@ namespace WelroRa.URIResource
             else
                 _document = JsonData.Empty;
         }
-        public UD(JsonData jsondocumment)
+        public UD(JsonData jsondocument)
             : this()
         {
-            _document = jsondocumment;
+            _document = jsondocument;
         }
         public UD(byte[] bytes)
             : this()
