@@ -41,7 +41,7 @@ namespace WelroRa.URIResource
 		Byte[] GetBytes ();
 
 		/// <summary>
-		/// Declared next to the value setters so the kind of a node can be set without a value.
+		/// 设置节点类型
 		/// </summary>
 		void SetJsonType (JsonType type);
 		void SetLong (Int64 val);

@@ -4,8 +4,7 @@ using System.Windows.Forms;
 namespace WelroRa.URIResource {
     public interface IUriResource {
         /// <summary>
-        /// Location and Path both carry the Chinese comment for "path", but they have different
-        /// types.
+        /// URI 完整字符串
         /// </summary>
         string Location { get; set; } // 路径
         string HttpMethod { get; set; } // HTTP协议方法
@@ -19,8 +18,7 @@ namespace WelroRa.URIResource {
         UriResourceFile ResponseFile { get; set; } // 响应文件
 
         /// <summary>
-        /// These four calls have no parameters, so a request's details go in the properties above
-        /// first.
+        /// 调用 Get 操作
         /// </summary>
         void Get(); // Get()方法
         void Post(); // Post()方法

@@ -3,7 +3,7 @@ namespace WelroRa.URIResource
 	public enum JsonType
 	{
 		/// <summary>
-		/// As the first member, None is the default value of a JsonType field.
+		/// 未赋值的节点
 		/// </summary>
 		None,
 		Object,

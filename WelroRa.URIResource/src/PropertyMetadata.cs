@@ -5,7 +5,7 @@ using System.Reflection;
 namespace WelroRa.URIResource
 {
 	/// <summary>
-	/// Being a struct, each copy of this metadata keeps its own values.
+	/// 属性或字段的元数据
 	/// </summary>
 	internal struct PropertyMetadata
 	{
