@@ -70,10 +70,10 @@ namespace WelroRa.URIResource
 
             lock (interceptorDict_Lock)
             {
-                Assembly ass = Assembly.Load(typeAssembly[1]);
+                Assembly assembly = Assembly.Load(typeAssembly[1]);
                 // Type lookup ignores case and returns null instead of throwing, so the null check
                 // below reports a missing type.
-                Type interceptorType = ass.GetType(typeAssembly[0], false, true);
+                Type interceptorType = assembly.GetType(typeAssembly[0], false, true);
                 if (interceptorType == null)
                     throw new Exception(string.Format("Interceptor.Xml定义的{0},{1}类型不存在 !", typeAssembly[0], typeAssembly[1]));
 
